@@ -155,9 +155,8 @@ public class PlayerMovementController : MonoBehaviour
     {
         // With the default 60 percent and height 2, the crouched capsule is 1.2 tall.
         float heightCalculation = (this.originalCharacterHeight * this.crouchPercentage) / 100;
-        // Stays true once crouched, so this reapplies the same size and restarts the eye tween
-        // every physics step while crouch is held.
-        if (this._capsuleCollider.height >= heightCalculation)
+        // Only a standing (taller) capsule is resized, so the eye tween starts once per crouch.
+        if (this._capsuleCollider.height > heightCalculation)
         {
             float displacementDifference = this.originalCharacterHeight - heightCalculation;
             this._capsuleCollider.height = this.originalCharacterHeight - displacementDifference;
