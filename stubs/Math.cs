@@ -60,8 +60,6 @@ namespace UnityEngine
             return sqr < 1e-15f ? vector : vector - planeNormal * (Dot(vector, planeNormal) / sqr);
         }
 
-        public override string ToString() => $"({x:0.00}, {y:0.00}, {z:0.00})";
-
         internal N.Vector3 N => new N.Vector3(x, y, z);
         internal static Vector3 From(N.Vector3 v) => new Vector3(v.X, v.Y, v.Z);
     }
@@ -80,8 +78,6 @@ namespace UnityEngine
         // z degrees about z, then x about x, then y about y.
         public static Quaternion Euler(float x, float y, float z) =>
             new Quaternion(N.Quaternion.CreateFromYawPitchRoll(y * Mathf.Deg2Rad, x * Mathf.Deg2Rad, z * Mathf.Deg2Rad));
-
-        public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
 
         public static Quaternion Inverse(Quaternion rotation) => new Quaternion(N.Quaternion.Inverse(rotation.q));
 
