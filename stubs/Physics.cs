@@ -60,7 +60,11 @@ namespace UnityEngine
             }
             position += linearVelocity * Time.deltaTime;
             CapsuleCollider capsule = GetComponent<CapsuleCollider>();
-            foreach (BoxCollider box in capsule == null ? Enumerable.Empty<BoxCollider>() : Physics.Boxes(~0))
+            if (capsule == null)
+            {
+                return;
+            }
+            foreach (BoxCollider box in Physics.Boxes(~0))
             {
                 capsule.Axis(out Vector3 bottom, out Vector3 top);
                 float distance = box.Distance(bottom, top, out Vector3 nearest);

@@ -200,7 +200,7 @@ namespace UnityEngine
         // One frame, one fixed step: Start where due, FixedUpdate, the physics step, then coroutines.
         public static void RunFrame()
         {
-            List<MonoBehaviour> behaviours = GameObject.Active<MonoBehaviour>().ToList();
+            IEnumerable<MonoBehaviour> behaviours = GameObject.Active<MonoBehaviour>();
             foreach (MonoBehaviour behaviour in behaviours)
             {
                 behaviour.StartOnce();
