@@ -180,6 +180,6 @@ public class PlayerScene
     }
 
     // What the inspector sets: a serialized field, private ones included.
-    static void Set(object target, string field, object value) =>
+    public static void Set(object target, string field, object value) =>
         target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
 }

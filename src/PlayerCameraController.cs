@@ -65,6 +65,7 @@ public class PlayerCameraController : MonoBehaviour
     private bool isMouseInverted = false;
     private int currentZoomLevel = 0;
     private Coroutine zoomCoroutine;
+    private Coroutine verticalOffsetCoroutine;
 
     void Awake()
     {
@@ -188,12 +189,17 @@ public class PlayerCameraController : MonoBehaviour
 
             // Clamped to 0..9; at level 9 further zoom-out restarts the tween to the same values.
             currentZoomLevel = Mathf.Clamp(currentZoomLevel + zoomDirection, 0, zoomLevels.Length - 1);
-            // StopCoroutine by string only stops coroutines started by that method name string, so
-            // tweens started by IEnumerator here can keep running and overlap.
-            StopCoroutine("SmoothAdjustRadialAxis");
-            StartCoroutine(SmoothAdjustRadialAxis(zoomLevels[currentZoomLevel].Radius));
-            StopCoroutine("SmoothAdjustVerticalOffset");
-            StartCoroutine(SmoothAdjustVerticalOffset(zoomLevels[currentZoomLevel].VerticalOffset));
+            // The running tweens are stopped by their handles, so a new zoom never overlaps them.
+            if (zoomCoroutine != null)
+            {
+                StopCoroutine(zoomCoroutine);
+            }
+            zoomCoroutine = StartCoroutine(SmoothAdjustRadialAxis(zoomLevels[currentZoomLevel].Radius));
+            if (verticalOffsetCoroutine != null)
+            {
+                StopCoroutine(verticalOffsetCoroutine);
+            }
+            verticalOffsetCoroutine = StartCoroutine(SmoothAdjustVerticalOffset(zoomLevels[currentZoomLevel].VerticalOffset));
         }
     }
 

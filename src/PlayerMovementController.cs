@@ -155,8 +155,9 @@ public class PlayerMovementController : MonoBehaviour
     {
         // With the default 60 percent and height 2, the crouched capsule is 1.2 tall.
         float heightCalculation = (this.originalCharacterHeight * this.crouchPercentage) / 100;
-        // Only a standing (taller) capsule is resized, so the eye tween starts once per crouch.
-        if (this._capsuleCollider.height > heightCalculation)
+        // Only a capsule taller than the crouched height by more than the tolerance (a standing one)
+        // is resized, so rounding in the resize cannot restart the eye tween every step.
+        if (this._capsuleCollider.height > heightCalculation + _playercrouchedHeightTolerance)
         {
             float displacementDifference = this.originalCharacterHeight - heightCalculation;
             this._capsuleCollider.height = this.originalCharacterHeight - displacementDifference;

@@ -187,12 +187,6 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(Coroutine routine) => running.Remove(routine);
-
-        // Ends only coroutines started by method name, and StartCoroutine(string) is not offered here,
-        // so there are none to end.
-        public void StopCoroutine(string methodName)
-        {
-        }
     }
 
     public static class Engine

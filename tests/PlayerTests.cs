@@ -105,6 +105,11 @@ public class PlayerTests
         Assert.True(scene.Body.position.z > 4.5f);
         Assert.False(scene.Movement.playerIsCrouching);
         Assert.Equal(2f, scene.Capsule.height);
+
+        // At 35 percent the resized height rounds just above the crouched height it is checked against.
+        PlayerScene.Set(scene.Movement, "crouchPercentage", 35f);
+        Run("Move 0 0", "Crouch 1", "wait 10");
+        Assert.Equal(1.05f, scene.Eyes.transform.localPosition.y, 0.0005f);
     }
 
     [Fact]
