@@ -243,7 +243,7 @@ public class PlayerCameraController : MonoBehaviour
 
     void AlignThirdPersonCameraWithPlayer()
     {
-        if (TPorbitalFollow != null && TPorbitalFollow != null && firstPersonCamera != null)
+        if (TPorbitalFollow != null && firstPersonCamera != null)
         {
             // Vertical Axis alignment
             float firstPersonPitch = firstPersonCamera.localEulerAngles.x;
