@@ -154,12 +154,12 @@ public class PlayerMovementController : MonoBehaviour
     private void Crouch()
     {
         // With the default 60 percent and height 2, the crouched capsule is 1.2 tall.
-        float heightCalculation = (this.originalCharacterHeight * this.crouchPercentage) / 100;
+        float crouchedHeight = (this.originalCharacterHeight * this.crouchPercentage) / 100;
         // Only a capsule taller than the crouched height by more than the tolerance (a standing one)
         // is resized, so rounding in the resize cannot restart the eye tween every step.
-        if (this._capsuleCollider.height > heightCalculation + _playercrouchedHeightTolerance)
+        if (this._capsuleCollider.height > crouchedHeight + _playercrouchedHeightTolerance)
         {
-            float displacementDifference = this.originalCharacterHeight - heightCalculation;
+            float displacementDifference = this.originalCharacterHeight - crouchedHeight;
             this._capsuleCollider.height = this.originalCharacterHeight - displacementDifference;
             // Centre at half the height keeps the capsule bottom at the pivot, assuming the pivot
             // is at the feet.
@@ -174,11 +174,11 @@ public class PlayerMovementController : MonoBehaviour
         // Uncrouch.
         if (this._capsuleCollider.height < (this.originalCharacterHeight - _playercrouchedHeightTolerance))
         {
-            Vector3 smpCenter = this._rigidbody.position + new Vector3(0f, this.originalCharacterHeight / 2, 0f);
+            Vector3 standingCenter = this._rigidbody.position + new Vector3(0f, this.originalCharacterHeight / 2, 0f);
             // The bottom sphere is raised by one hundredth of the height so the ground under the
             // feet does not count as an obstacle.
-            Vector3 p1 = smpCenter - Vector3.up * (this.originalCharacterHeight / 2 - this._capsuleCollider.radius) + new Vector3(0f, ((this.originalCharacterHeight) / 100), 0f);
-            Vector3 p2 = smpCenter + Vector3.up * (this.originalCharacterHeight / 2 - this._capsuleCollider.radius);
+            Vector3 p1 = standingCenter - Vector3.up * (this.originalCharacterHeight / 2 - this._capsuleCollider.radius) + new Vector3(0f, ((this.originalCharacterHeight) / 100), 0f);
+            Vector3 p2 = standingCenter + Vector3.up * (this.originalCharacterHeight / 2 - this._capsuleCollider.radius);
 
             // Standing up only happens when the full-height capsule is clear; otherwise the player
             // stays crouched and retries each step.
