@@ -10,10 +10,8 @@ namespace UnityEngine
 {
     public enum ForceMode
     {
-        Force,
         Acceleration,
-        Impulse,
-        VelocityChange
+        Impulse
     }
 
     public struct RaycastHit
@@ -41,13 +39,7 @@ namespace UnityEngine
 
         public void AddForce(Vector3 force, ForceMode mode)
         {
-            linearVelocity += mode switch
-            {
-                ForceMode.Force => force / mass * Time.deltaTime,
-                ForceMode.Acceleration => force * Time.deltaTime,
-                ForceMode.Impulse => force / mass,
-                _ => force
-            };
+            linearVelocity += mode == ForceMode.Acceleration ? force * Time.deltaTime : force / mass;
         }
 
         public void MoveRotation(Quaternion rot) => rotation = rot;
